@@ -80,6 +80,18 @@ namespace TordeTix
         }
 
         [Fact]
+        public void OpensTheBlankTemplateWhenGivenNoDocument()
+        {
+            string blank = Path.Combine(install, "templates", "blank.docx");
+            Directory.CreateDirectory(Path.GetDirectoryName(blank));
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "templates", "blank.docx"), blank);
+            Assert.Equal(new[] { install, blank }, Run(temp));
+
+            File.Delete(blank);
+            Assert.Equal(new[] { install }, Run(temp));
+        }
+
+        [Fact]
         public void StartsTheEditorWithoutTheDocumentsWhenTheCacheCantBeMade()
         {
             string plainFile = Path.Combine(temp, "file");
